@@ -313,9 +313,9 @@ namespace norvetro
                 else if (value < 1000000000000)
                 {
                     // For values of two million and above, the quotient is written before "
-                    // MILLONES " and the remainder is appended when it is not zero. For example,
-                    // 3000000 gives "TRES MILLONES ".
-                    Num2Text = toText(Math.Truncate(value / 1000000)) + " MILLONES ";
+                    // MILLONES" and the remainder is appended when it is not zero. For example,
+                    // 3000000 gives "TRES MILLONES".
+                    Num2Text = toText(Math.Truncate(value / 1000000)) + " MILLONES";
                     if ((value - Math.Truncate(value / 1000000) * 1000000) > 0) Num2Text = Num2Text + " " + toText(value - Math.Truncate(value / 1000000) * 1000000);
                 }
                 else if (value == 1000000000000) Num2Text = "UN BILLON";
