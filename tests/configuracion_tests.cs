@@ -26,8 +26,9 @@ namespace norvetro.tests
 
             //El stand-in recibe el mismo usuario y clave que el recurso norvetro.data
             ResourceManager var_recursos = new ResourceManager("norvetro.data", typeof(norvetro).Assembly);
-            ProcessStartInfo var_inicio = new ProcessStartInfo("dotnet", string.Format("run --project \"{0}\" -- {1} {2} {3} configuraciones \"{4}\" \"{5}\"",
-                Path.Combine(var_raiz, "stubs", "sqlserver"), var_servidor.Split(',')[1], var_recursos.GetString("usuario_sql"), var_recursos.GetString("key_sql"),
+            string var_stand_in = Directory.GetFiles(Path.Combine(var_raiz, "stubs", "sqlserver", "bin"), "sqlserver.dll", SearchOption.AllDirectories)[0];
+            ProcessStartInfo var_inicio = new ProcessStartInfo("dotnet", string.Format("\"{0}\" {1} {2} {3} configuraciones \"{4}\" \"{5}\"",
+                var_stand_in, var_servidor.Split(',')[1], var_recursos.GetString("usuario_sql"), var_recursos.GetString("key_sql"),
                 Path.Combine(var_raiz, "sql", "configuracion.sql"), Path.Combine(var_raiz, "tests", "configuracion_test.sql")));
             var_inicio.UseShellExecute = false;
             var_inicio.RedirectStandardOutput = true;
