@@ -304,8 +304,9 @@ namespace norvetro
                 {
                     // From 2000 to 999999 the thousands are spelled recursively. For example,
                     // 250300 becomes "DOSCIENTOS CINCUENTA MIL TRESCIENTOS", and a zero remainder
-                    // adds nothing.
-                    Num2Text = toText(Math.Truncate(value / 1000)) + " MIL";
+                    // adds nothing. A quotient ending in one loses its last O: 21000 becomes
+                    // "VEINTIUN MIL".
+                    Num2Text = (toText(Math.Truncate(value / 1000)) + " MIL").Replace("UNO MIL", "UN MIL");
                     if ((value % 1000) > 0) Num2Text = Num2Text + " " + toText(value % 1000);
                 }
                 else if (value == 1000000) Num2Text = "UN MILLON";
@@ -314,8 +315,8 @@ namespace norvetro
                 {
                     // For values of two million and above, the quotient is written before "
                     // MILLONES" and the remainder is appended when it is not zero. For example,
-                    // 3000000 gives "TRES MILLONES".
-                    Num2Text = toText(Math.Truncate(value / 1000000)) + " MILLONES";
+                    // 3000000 gives "TRES MILLONES", and 21000000 "VEINTIUN MILLONES".
+                    Num2Text = (toText(Math.Truncate(value / 1000000)) + " MILLONES").Replace("UNO MILLONES", "UN MILLONES");
                     if ((value - Math.Truncate(value / 1000000) * 1000000) > 0) Num2Text = Num2Text + " " + toText(value - Math.Truncate(value / 1000000) * 1000000);
                 }
                 else if (value == 1000000000000) Num2Text = "UN BILLON";

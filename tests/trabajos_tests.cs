@@ -70,6 +70,8 @@ namespace norvetro.tests
             Assert.Equal("DOSCIENTOS CINCUENTA MIL TRESCIENTOS", norvetro.numeros_a_letras("250300"));
             Assert.Equal("DOS MILLONES QUINIENTOS MIL", norvetro.numeros_a_letras("2500000"));
             Assert.Equal("TRES MILLONES", norvetro.numeros_a_letras("3000000"));
+            Assert.Equal("VEINTIUN MIL", norvetro.numeros_a_letras("21000"));
+            Assert.Equal("VEINTIUN MILLONES", norvetro.numeros_a_letras("21000000"));
             Assert.Equal("", norvetro.numeros_a_letras("doce"));
         }
 
