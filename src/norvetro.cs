@@ -445,14 +445,14 @@ namespace norvetro
             // the registry is prepended with "use". Only id_empresa travels as a parameter.
             string var_sql = "use " + lee_registro(par_reg_clave_nombre_sistema, "base_configuracion").ToString().Trim() + " select configuracion.* from configuracion where configuracion.id_empresa = @id_empresa";
 
-            DataTable var_tabla_base_datos_activa = libcon1_a_datatable(var_coneccion_sql, var_sql, new SqlParameter("@id_empresa", par_id_empresa.Trim()));
+            DataTable var_tabla_base_datos_activa = consulta_a_datatable(var_coneccion_sql, var_sql, new SqlParameter("@id_empresa", par_id_empresa.Trim()));
 
             // The connection is closed before the result is inspected, because the DataTable is
             // already fully loaded.
             var_coneccion_sql.Close();
 
             // A null table means the query failed, and that failure is logged inside
-            // libcon1_a_datatable.
+            // consulta_a_datatable.
             if (var_tabla_base_datos_activa == null)
             {
                 return null;
@@ -534,7 +534,7 @@ namespace norvetro
             }
         }
         
-        private static DataTable libcon1_a_datatable(SqlConnection par_coneccion_sql, string par_consulta, params SqlParameter[] par_parametros)
+        private static DataTable consulta_a_datatable(SqlConnection par_coneccion_sql, string par_consulta, params SqlParameter[] par_parametros)
         {
             try
             {
