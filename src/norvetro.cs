@@ -226,7 +226,7 @@ namespace norvetro
                 // 99.00000000000002, which rounds to 99 and produces " CON 99/100". Because the
                 // value is a double, the result is rounded to an int, not truncated. For a
                 // negative input the fraction is negative, so the check below drops it.
-                int var_decimal_numero = System.Convert.ToInt32(Math.Round((var_numero - var_int_numero) * System.Convert.ToDouble(100), 2));
+                int var_decimal_numero = System.Convert.ToInt32(Math.Round((var_numero - var_int_numero) * 100, 2));
 
                 if (var_decimal_numero>0)
                 {
@@ -235,7 +235,7 @@ namespace norvetro
 
                 // Only the integer part is spelled out, and the cents are appended as a digit
                 // fraction. For example, "1500.5" becomes "MIL QUINIENTOS CON 50/100".
-                var_retorno = toText(System.Convert.ToDouble(var_int_numero)) + var_decimales;
+                var_retorno = toText(var_int_numero) + var_decimales;
 
                 return var_retorno;
             }
@@ -655,8 +655,7 @@ namespace norvetro
         private static bool testea_servidor_sql(string par_servidor)
         {
             //Verificar si hay conexión con el servidor para una conexión 
-            string var_string_coneccion = "";
-            var_string_coneccion = "Server=" + par_servidor.Trim() +
+            string var_string_coneccion = "Server=" + par_servidor.Trim() +
                    ";User Id=" + lee_recursos("usuario_sql") +
                    ";Password=" + lee_recursos("key_sql") + ";";
 
